@@ -11,6 +11,14 @@ namespace FTPs
 		public const int VERSION = 1;
 	}
 
+	class gexitStatus
+	{
+		public const int EXIT_RETRY = 0;
+		public const int EXIT_SUCCESS = 1;
+		public const int EXIT_ERROR = 2;
+		public const int EXIT_CANCELLED = 3;
+	}
+
 	static class Program
 	{
 

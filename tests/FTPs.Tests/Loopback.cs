@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+// The tests share Program's, Worker's and CancelChecker's static state.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FTPs.Tests
+{
+    /// <summary>
+    /// The loopback servers that .ci/servers starts, and the parent's side of FTPs' command file
+    /// and events.
+    /// </summary>
+    static class Loopback
+    {
+        public const string Host = "localhost";
+        public static readonly string User = Environment.GetEnvironmentVariable("FTP_USER") ?? "ftpstest";
+        public static readonly string Password = Environment.GetEnvironmentVariable("FTP_PASS") ?? "ftpstest";
+        public static readonly string RemoteDir = "/home/" + User;
+
+        public static string CommandFile
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Safe Data Backup\FTPsCmd.txt"); }
+        }
+
+        /// <summary>A file of random bytes with a name of its own.</summary>
+        public static string NewFile(int size)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "ftps-" + Guid.NewGuid().ToString("N") + ".bin");
+            byte[] data = new byte[size];
+            new Random().NextBytes(data);
+            File.WriteAllBytes(path, data);
+            return path;
+        }
+
+        public static string Remote(string localFile)
+        {
+            return Path.Combine(RemoteDir, Path.GetFileName(localFile));
+        }
+
+        /// <summary>The command file for an upload of source to the loopback vsftpd.</summary>
+        public static void WriteCommandFile(string host, string source, string cancelFile, string statusFile)
+        {
+            WriteCommandLines("1", "1", host, "2121", User, Password, RemoteDir, source, cancelFile, statusFile);
+        }
+
+        public static void WriteCommandLines(params string[] lines)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(CommandFile));
+            File.WriteAllText(CommandFile, string.Join("\n", lines) + "\n");
+        }
+
+        /// <summary>Runs the main window as Program.Main does, with the parent's events in place.</summary>
+        public static Form1 RunForm()
+        {
+            Program.Status = 0;
+            Program.szErrorMsg = "";
+            CancelChecker.ShouldStop = false;
+            using (new EventWaitHandle(true, EventResetMode.ManualReset, "BS_SDB_ParentProcess"))
+            using (new EventWaitHandle(true, EventResetMode.ManualReset, "BS_SDB_ChildProcess"))
+            {
+                Program.gMainForm = new Form1();
+                System.Windows.Forms.Application.Run(Program.gMainForm);
+                return Program.gMainForm;
+            }
+        }
+    }
+}
