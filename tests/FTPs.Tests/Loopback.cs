@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 // The tests share Program's, Worker's and CancelChecker's static state.
@@ -18,11 +21,14 @@ namespace FTPs.Tests
         public static readonly string User = Environment.GetEnvironmentVariable("FTP_USER") ?? "ftpstest";
         public static readonly string Password = Environment.GetEnvironmentVariable("FTP_PASS") ?? "ftpstest";
         public static readonly string RemoteDir = "/home/" + User;
+        public const string ServerCertificate = "/etc/ftps-test/cert.pem";
 
-        public static string CommandFile
+        public static string AppDataFile(string name)
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Safe Data Backup\FTPsCmd.txt"); }
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Safe Data Backup\" + name);
         }
+
+        public static readonly string CommandFile = AppDataFile("FTPsCmd.txt");
 
         /// <summary>A file of random bytes with a name of its own.</summary>
         public static string NewFile(int size)
@@ -51,6 +57,29 @@ namespace FTPs.Tests
             File.WriteAllText(CommandFile, string.Join("\n", lines) + "\n");
         }
 
+        /// <summary>
+        /// Runs a program of this repository (path from the root, {0} for the build configuration)
+        /// under Mono and returns what it printed.
+        /// </summary>
+        public static string Mono(string program, params string[] args)
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            string configuration = dir.Parent.Name;
+            while (!File.Exists(Path.Combine(dir.FullName, "FTPs.sln")))
+                dir = dir.Parent;
+            ProcessStartInfo start = new ProcessStartInfo("mono");
+            start.Arguments = "\"" + Path.Combine(dir.FullName, string.Format(program, configuration)) + "\" "
+                + string.Join(" ", args.Select(a => "\"" + a + "\""));
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), program + " did not end");
+                return output;
+            }
+        }
+
         /// <summary>Runs the main window as Program.Main does, with the parent's events in place.</summary>
         public static Form1 RunForm()
         {
@@ -59,11 +88,19 @@ namespace FTPs.Tests
             CancelChecker.ShouldStop = false;
             using (new EventWaitHandle(true, EventResetMode.ManualReset, "BS_SDB_ParentProcess"))
             using (new EventWaitHandle(true, EventResetMode.ManualReset, "BS_SDB_ChildProcess"))
+            using (new System.Threading.Timer(_ => CloseAll(), null, 30000, Timeout.Infinite))
             {
                 Program.gMainForm = new Form1();
-                System.Windows.Forms.Application.Run(Program.gMainForm);
+                Application.Run(Program.gMainForm);
                 return Program.gMainForm;
             }
+        }
+
+        /// <summary>Ends a run that hangs, such as one waiting on a prompt, so that its test fails.</summary>
+        static void CloseAll()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                form.BeginInvoke(new Action(form.Close));
         }
     }
 }
