@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -74,9 +75,13 @@ namespace FTPs.Tests
             start.RedirectStandardOutput = true;
             using (Process process = Process.Start(start))
             {
-                string output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(120000), program + " did not end");
-                return output;
+                Task<string> output = process.StandardOutput.ReadToEndAsync();
+                if (!process.WaitForExit(120000))
+                {
+                    process.Kill();
+                    Assert.Fail(program + " did not end");
+                }
+                return output.Result;
             }
         }
 
