@@ -86,7 +86,7 @@ namespace FTPs.Tests
         }
 
         /// <summary>Runs the main window as Program.Main does, with the parent's events in place.</summary>
-        public static Form1 RunForm()
+        public static void RunForm()
         {
             Program.Status = 0;
             Program.szErrorMsg = "";
@@ -97,7 +97,6 @@ namespace FTPs.Tests
             {
                 Program.gMainForm = new Form1();
                 Application.Run(Program.gMainForm);
-                return Program.gMainForm;
             }
         }
 
