@@ -1,5 +1,5 @@
+using System;
 using System.IO;
-using System.Linq;
 using Xunit;
 
 namespace FTPs.Tests
@@ -19,18 +19,16 @@ namespace FTPs.Tests
             string back = local + ".back";
             // FtpWebRequest's paths start in the user's home; SFTP's are the server's own.
             string remote = scheme == "sftp" ? Loopback.Remote(local) : "/" + Path.GetFileName(local);
-            string[] server = { "-srv", scheme + "://" + Loopback.Host, "-port", port, "-user", Loopback.User, "-pw", Loopback.Password };
+            Func<string, string, string> run = (action, localFile) => Loopback.Mono(Ftps, "-srv", scheme + "://" + Loopback.Host, "-port", port,
+                "-user", Loopback.User, "-pw", Loopback.Password, "-action", action, "-localfile", localFile, "-remotefile", remote);
 
-            string put = Loopback.Mono(Ftps, server.Concat(new[] { "-action", "PUT", "-localfile", local, "-remotefile", remote }).ToArray());
-            Assert.Contains("Ftps.exe: " + putStatus, put);
+            Assert.Contains("Ftps.exe: " + putStatus, run("PUT", local));
             Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(Loopback.Remote(local)));
 
-            string get = Loopback.Mono(Ftps, server.Concat(new[] { "-action", "GET", "-localfile", back, "-remotefile", remote }).ToArray());
-            Assert.Contains("Ftps.exe: " + getStatus, get);
+            Assert.Contains("Ftps.exe: " + getStatus, run("GET", back));
             Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(back));
 
-            string delete = Loopback.Mono(Ftps, server.Concat(new[] { "-action", "DELETE", "-localfile", back, "-remotefile", remote }).ToArray());
-            Assert.Contains("Ftps.exe: " + deleteStatus, delete);
+            Assert.Contains("Ftps.exe: " + deleteStatus, run("DELETE", back));
             Assert.False(File.Exists(Loopback.Remote(local)));
         }
 

@@ -19,9 +19,9 @@ namespace FTPs.Tests
     static class Loopback
     {
         public const string Host = "localhost";
-        public static readonly string User = Environment.GetEnvironmentVariable("FTP_USER") ?? "ftpstest";
-        public static readonly string Password = Environment.GetEnvironmentVariable("FTP_PASS") ?? "ftpstest";
-        public static readonly string RemoteDir = "/home/" + User;
+        public const string User = "ftpstest";
+        public const string Password = "ftpstest";
+        public const string RemoteDir = "/home/" + User;
         public const string ServerCertificate = "/etc/ftps-test/cert.pem";
 
         public static string AppDataFile(string name)
