@@ -203,8 +203,6 @@ namespace FTPs
 
 			Program.OurLogger.Log(string.Format("Connecting to {0} on port {1}", remoteHost, remotePort), LogLevels.Detailed);
 
-			clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-
 			IPAddress remote_address;
 			IPHostEntry IPHost;
 
@@ -215,6 +213,7 @@ namespace FTPs
 				Program.OurLogger.Log(string.Format("DNS lookup result: {0} -> {1}", remoteHost, remote_address.ToString()), LogLevels.Detailed);
 			}
 
+			clientSocket = new Socket(remote_address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 			IPEndPoint ep = new IPEndPoint(remote_address, remotePort);
 			try
 			{
@@ -369,7 +368,7 @@ namespace FTPs
 			try
 			{
 				szRemoteHostCheck = remoteHost;
-				st1.AuthenticateAsClient(remoteHost, null, SslProtocols.Default, true);
+				st1.AuthenticateAsClient(remoteHost, null, SslProtocols.Tls12 | SslProtocols.Tls13, true);
 				if (st1.IsAuthenticated)
 				{
 					if (isUpload)
@@ -445,7 +444,7 @@ namespace FTPs
 			sendCommand("STOR " + Path.GetFileName(fileName));
 			
 			szRemoteHostCheck = remoteHost;
-			stream2.AuthenticateAsClient(remoteHost, null, SslProtocols.Default, true);
+			stream2.AuthenticateAsClient(remoteHost, null, SslProtocols.Tls12 | SslProtocols.Tls13, true);
 
 			long store = offset;
 			long total = 0;
@@ -461,6 +460,8 @@ namespace FTPs
 				// 125 is data connection open, starting transfer
 				if (retValue != 125 && retValue != 150)
 				{
+					stream2.Close();
+					cSocket.Close();
 					throw new IOException(reply.Substring(4));
 				}
 
@@ -492,7 +493,7 @@ namespace FTPs
 						}
 						catch (System.IO.IOException ex)
 						{
-							Program.OurLogger.Log(string.Format("Stream Write Error: " + ex.Message, ""), LogLevels.Standard);
+							Program.OurLogger.Log(string.Format("Stream Write Error: {0}", ex.Message), LogLevels.Standard);
 							bRetry = true;
 							break;
 						}
@@ -645,6 +646,10 @@ namespace FTPs
 					{
 						bytes = clientSocket.Receive(buffer, buffer.Length, 0);
 					}
+					if (bytes == 0)
+					{
+						throw new IOException("Connection closed by remote server");
+					}
 					mes += ASCII.GetString(buffer, 0, bytes);
 					if (bytes < buffer.Length)
 					{
@@ -700,6 +705,9 @@ namespace FTPs
 		
 			string str = asen.GetString(buffer, 0, indx);
 			Program.OurLogger.Log("RX:" + str, LogLevels.Detailed);
+			// a reply of several lines ends with the line whose code is followed by a space
+			if (count == 1 && !(str.Length > 4 && str.Substring(3, 1).Equals(" ")))
+				return ResponseMsg();
 			retValue = Int32.Parse(str.Substring(0, 3));
 
 			return str;
@@ -806,7 +814,7 @@ namespace FTPs
 
 			Program.OurLogger.Log(string.Format("Establishing data connection at IP address {0} on port {1}", ipAddress, port), LogLevels.Detailed);
 
-			Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			Socket s = new Socket(ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 			IPEndPoint ep = new IPEndPoint(ip, port);
 			try
 			{
@@ -814,6 +822,7 @@ namespace FTPs
 			}
 			catch (Exception)
 			{
+				s.Close();
 				throw new IOException("Can't connect to remoteserver");
 			}
 			return s;

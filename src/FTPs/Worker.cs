@@ -205,13 +205,13 @@ namespace FTPs
             }
             catch (LogException ex)
             {
-                Program.szErrorMsg = string.Format("Caught Log Error: " + ex.Message);
+                Program.szErrorMsg = string.Format("Caught Log Error: {0}", ex.Message);
                 MessageBox.Show(Program.szErrorMsg, gszProduct);
                 Program.Status = gexitStatus.EXIT_ERROR;
             }
             catch (Exception ex) /* Catch all */
             {
-                Program.szErrorMsg = string.Format("Caught Error: " + ex.Message);
+                Program.szErrorMsg = string.Format("Caught Error: {0}", ex.Message);
                 if (Program.OurLogger != null)
                     Program.OurLogger.Log(Program.szErrorMsg, LogLevels.Standard);
                 Program.Status = gexitStatus.EXIT_ERROR;

@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Win32;
 using Xunit;
@@ -14,12 +16,48 @@ namespace FTPs.Tests
         public void ParentProgramRunsAnUploadThatArrivesWhole()
         {
             string source = Loopback.NewFile(3 * 1024 * 1024);
-
-            string output = Loopback.Mono(ParentProgram, "3", Loopback.Host, "2121", Loopback.User, Loopback.Password,
-                Loopback.RemoteDir, source, source + ".cancel", Path.GetTempFileName());
+            // vsftpd sends this file's text in replies of several lines, at login and on CWD.
+            string message = Path.Combine(Loopback.RemoteDir, ".message");
+            File.WriteAllText(message, "Backups land here");
+            string output;
+            try
+            {
+                output = Loopback.Mono(ParentProgram, "3", Loopback.Host, "2121", Loopback.User, Loopback.Password,
+                    Loopback.RemoteDir, source, source + ".cancel", Path.GetTempFileName());
+            }
+            finally
+            {
+                File.Delete(message);
+            }
 
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(Loopback.Remote(source)));
             Assert.Equal("status: 1", output.Trim().Split('\n').Last());
+        }
+
+        [Fact]
+        public void ErrorWithABraceInItsMessageEndsInStatus2()
+        {
+            string source = Path.Combine(Path.GetTempPath(), "no {such} file.bin");
+
+            string output = Loopback.Mono(ParentProgram, "1", Loopback.Host, "2121", Loopback.User, Loopback.Password,
+                Loopback.RemoteDir, source, source + ".cancel", Path.GetTempFileName());
+
+            Assert.Equal("status: 2 Caught Error: Could not find file '" + source + "'.", output.Trim().Split('\n').Last());
+        }
+
+        [Fact]
+        public void ServerThatClosesTheConnectionEndsTheUploadWithStatus2()
+        {
+            string source = Loopback.NewFile(10);
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            server.AcceptSocketAsync().ContinueWith(accepted => accepted.Result.Close());
+
+            string output = Loopback.Mono(ParentProgram, "1", Loopback.Host, ((IPEndPoint)server.LocalEndpoint).Port.ToString(), Loopback.User,
+                Loopback.Password, Loopback.RemoteDir, source, source + ".cancel", Path.GetTempFileName());
+            server.Stop();
+
+            Assert.Equal("status: 2 Caught Error: Connection closed by remote server", output.Trim().Split('\n').Last());
         }
 
         [Fact]
