@@ -156,13 +156,15 @@ namespace Ftps
             catch (WebException e)
             {
                 var response = e.Response as FtpWebResponse;
-                Console.WriteLine("Ftps.exe: Error Server: Code - " + response.StatusDescription);
+                Console.WriteLine("Ftps.exe: Error Server: Code - " + (response != null ? response.StatusDescription : e.Message));
                 request.Abort();
+                Environment.Exit(-1);
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
                 request.Abort();
+                Environment.Exit(-1);
             }
         }
         public void FtpDownload()
@@ -197,14 +199,16 @@ namespace Ftps
             catch (WebException e)
             {
                 var response = e.Response as FtpWebResponse;
-                Console.WriteLine("Ftps.exe: Error Server: Code - " + response.StatusDescription);
+                Console.WriteLine("Ftps.exe: Error Server: Code - " + (response != null ? response.StatusDescription : e.Message));
                 request.Abort();
+                Environment.Exit(-1);
 
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
                 request.Abort();
+                Environment.Exit(-1);
             }
 
         }
@@ -222,14 +226,16 @@ namespace Ftps
             catch (WebException e)
             {
                 var response = e.Response as FtpWebResponse;
-                Console.WriteLine("Ftps.exe: Error Server: Code - " + response.StatusDescription);
+                Console.WriteLine("Ftps.exe: Error Server: Code - " + (response != null ? response.StatusDescription : e.Message));
                 request.Abort();
+                Environment.Exit(-1);
 
             }
             catch (Exception e)
             {
                 Console.WriteLine(e);
                 request.Abort();
+                Environment.Exit(-1);
             }
         }
         public void SftpUpload()
@@ -270,6 +276,7 @@ namespace Ftps
                 catch (Exception e)
                 {
                     Console.WriteLine("Ftps.exe: Error - " + e.Message.ToString());
+                    Environment.Exit(-1);
                 }
             }
 
@@ -313,6 +320,7 @@ namespace Ftps
                 catch (Exception e)
                 {
                     Console.WriteLine("Ftps.exe: Error - " + e.Message.ToString());
+                    Environment.Exit(-1);
                 }
             }
 
@@ -350,6 +358,7 @@ namespace Ftps
                 catch (Exception e)
                 {
                     Console.WriteLine("Ftps.exe: Error - " + e.Message.ToString());
+                    Environment.Exit(-1);
                 }
             }
         }

@@ -20,16 +20,14 @@ namespace Ftps
                     if (value != null)
                     {
                         int intResult = 0;
-                        Int32.TryParse(((string)value), out intResult);
-
-                        if (intResult >= 0 && intResult <= 65535)
+                        if (Int32.TryParse(((string)value), out intResult) && intResult >= 0 && intResult <= 65535)
                         {
                             return true;
                         }
                         else
                         {
                             Console.WriteLine("Ftps.exe: Port Not Valid");
-                            Environment.Exit(0);
+                            Environment.Exit(-1);
                         }
                     }
                     else
@@ -41,7 +39,7 @@ namespace Ftps
                     else
                     {
                         Console.WriteLine("Ftps.exe: Action Not Valid");
-                        Environment.Exit(0);
+                        Environment.Exit(-1);
                     }
                 break;
                 case TypeParameter.localfile:
@@ -54,7 +52,7 @@ namespace Ftps
                         else
                         {
                             Console.WriteLine("Ftps.exe: local file Not Valid");
-                            Environment.Exit(0);
+                            Environment.Exit(-1);
                         }
                     }
                     else
@@ -67,7 +65,7 @@ namespace Ftps
                         else
                         {
                             Console.WriteLine("Ftps.exe: local path Not Valid");
-                            Environment.Exit(0);
+                            Environment.Exit(-1);
                         }
                     }
                     break;

@@ -162,7 +162,7 @@ namespace Ftps
 
             if (MessageBox.Show("The server certificate is not valid.\nAccept?", "Certificate Validation", MessageBoxButtons.YesNo, MessageBoxIcon.Error) == DialogResult.Yes)
                 return true;
-            Environment.Exit(0);
+            Environment.Exit(-1);
             return false;
         }
         #endregion

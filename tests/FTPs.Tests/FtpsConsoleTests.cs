@@ -33,6 +33,20 @@ namespace FTPs.Tests
         }
 
         [Theory]
+        [InlineData("PUT")]
+        [InlineData("GET")]
+        [InlineData("DELETE")]
+        public void FailedTransferEndsWithAnErrorCode(string action)
+        {
+            // Nothing listens on port 1.
+            string output = Loopback.Mono(Ftps, "-srv", "ftp://" + Loopback.Host, "-port", "1", "-user", Loopback.User, "-pw", Loopback.Password,
+                "-action", action, "-localfile", Loopback.NewFile(10), "-remotefile", "/r.bin");
+
+            Assert.Contains("Ftps.exe: Error Server: Code - ", output);
+            Assert.NotEqual(0, Loopback.ExitCode);
+        }
+
+        [Theory]
         [InlineData("-srv ftp://localhost -port 2121 -user u -pw p -action PUT -localfile /nonexistent.bin", "Argument Error")]
         [InlineData("-srv ftp://localhost -port 2121 -user u -pw p -action MOVE -localfile /nonexistent.bin -remotefile /r", "Action Not Valid")]
         [InlineData("-srv ftp://localhost -port 70000 -user u -pw p -action PUT -localfile /nonexistent.bin -remotefile /r", "Port Not Valid")]
@@ -41,6 +55,7 @@ namespace FTPs.Tests
         public void ArgumentErrorsAreReported(string args, string message)
         {
             Assert.Contains("Ftps.exe: " + message, Loopback.Mono(Ftps, args.Split(' ')));
+            Assert.NotEqual(0, Loopback.ExitCode);
         }
     }
 }

@@ -58,6 +58,9 @@ namespace FTPs.Tests
             File.WriteAllText(CommandFile, string.Join("\n", lines) + "\n");
         }
 
+        /// <summary>The exit code of the last program that Mono ran.</summary>
+        public static int ExitCode;
+
         /// <summary>
         /// Runs a program of this repository (path from the root, {0} for the build configuration)
         /// under Mono and returns what it printed.
@@ -81,6 +84,7 @@ namespace FTPs.Tests
                     process.Kill();
                     Assert.Fail(program + " did not end");
                 }
+                ExitCode = process.ExitCode;
                 return output.Result;
             }
         }
