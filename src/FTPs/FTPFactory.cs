@@ -32,7 +32,7 @@ namespace FTPs
 		private bool useStream = false;
 		private bool isUpload = false;
 		private Stream stream = null;
-		private SslStream stream2 = null;
+		private SslStream dataStream = null;
 
 		private static int BLOCK_SIZE = 16384;
 
@@ -251,10 +251,10 @@ namespace FTPs
 				Program.OurLogger.Log(errors.ToString(), LogLevels.Detailed);
 
 				// allow the user to override the SSL security check if true
-				Microsoft.Win32.RegistryKey Key21;
-				Key21 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Constants.szregistry + "FTPs", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
-				string szHash = (string)Key21.GetValue(szRemoteHostCheck, "notfound");
-				Key21.Close();
+				Microsoft.Win32.RegistryKey key;
+				key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Constants.szregistry + "FTPs", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+				string szHash = (string)key.GetValue(szRemoteHostCheck, "notfound");
+				key.Close();
 
 				if (String.Compare(szHash, certificate.GetCertHashString()) == 0)
 				{
@@ -353,7 +353,7 @@ namespace FTPs
 		{
 			Worker.Status = "Establishing a secure data connection";
 			SslStream st1 = new SslStream(new NetworkStream(Csocket), false, new RemoteCertificateValidationCallback(OnCertificateValidation));
-			stream2 = st1;
+			dataStream = st1;
 		}
 
 		public void getSslStream()
@@ -364,20 +364,20 @@ namespace FTPs
 		public void getSslStream(Socket Csocket) 
 		{
 			Worker.Status = "Establishing a secure connection";
-			SslStream st1 = new SslStream(new NetworkStream(Csocket), false, new RemoteCertificateValidationCallback(OnCertificateValidation));
+			SslStream sslStream = new SslStream(new NetworkStream(Csocket), false, new RemoteCertificateValidationCallback(OnCertificateValidation));
 			try
 			{
 				szRemoteHostCheck = remoteHost;
-				st1.AuthenticateAsClient(remoteHost, null, SslProtocols.Tls12 | SslProtocols.Tls13, true);
-				if (st1.IsAuthenticated)
+				sslStream.AuthenticateAsClient(remoteHost, null, SslProtocols.Tls12 | SslProtocols.Tls13, true);
+				if (sslStream.IsAuthenticated)
 				{
 					if (isUpload)
 					{
-						stream2 = st1;
+						dataStream = sslStream;
 					}
 					else
 					{
-						stream = st1;
+						stream = sslStream;
 					}
 				}
 			}
@@ -444,7 +444,7 @@ namespace FTPs
 			sendCommand("STOR " + Path.GetFileName(fileName));
 			
 			szRemoteHostCheck = remoteHost;
-			stream2.AuthenticateAsClient(remoteHost, null, SslProtocols.Tls12 | SslProtocols.Tls13, true);
+			dataStream.AuthenticateAsClient(remoteHost, null, SslProtocols.Tls12 | SslProtocols.Tls13, true);
 
 			long store = offset;
 			long total = 0;
@@ -453,14 +453,14 @@ namespace FTPs
 			// once this returned true, only a successful complete transmission counts...
 			// a retryable error is a dangerous proposition, short of checking the file length on the server
 
-			if (stream2.IsAuthenticated)
+			if (dataStream.IsAuthenticated)
 			{
 				isAuthenticated = true;
 				
 				// 125 is data connection open, starting transfer
 				if (retValue != 125 && retValue != 150)
 				{
-					stream2.Close();
+					dataStream.Close();
 					cSocket.Close();
 					throw new IOException(reply.Substring(4));
 				}
@@ -488,7 +488,7 @@ namespace FTPs
 					{
 						try
 						{
-							stream2.Write(buffer, 0, bytes);
+							dataStream.Write(buffer, 0, bytes);
 							store += bytes;
 						}
 						catch (System.IO.IOException ex)
@@ -514,7 +514,7 @@ namespace FTPs
 				input.Close();
 			}
 
-			stream2.Close();
+			dataStream.Close();
 
 			if (cSocket.Connected)
 				cSocket.Close();
@@ -533,19 +533,19 @@ namespace FTPs
 			{
 				if (total == store)
 				{
-					long szFileLength;
+					long nServerFileLength;
 					try
 					{
-						szFileLength = getFileSize(Path.GetFileName(fileName));
+						nServerFileLength = getFileSize(Path.GetFileName(fileName));
 					}
 					catch (Exception)
 					{
 						Program.OurLogger.Log("Warning: Failed to retrieve size of file on server for verification", LogLevels.Detailed);
-						szFileLength = 0;
+						nServerFileLength = 0;
 					}
 						
-					if (total != szFileLength)
-						throw new ApplicationException(string.Format("Post-Upload File Size Verification Failed.  Server reported {0} versus local file size of {1}", szFileLength, total));
+					if (total != nServerFileLength)
+						throw new ApplicationException(string.Format("Post-Upload File Size Verification Failed.  Server reported {0} versus local file size of {1}", nServerFileLength, total));
 				
 					Program.OurLogger.Log(string.Format("File Uploaded Successfully: {0} bytes", store), LogLevels.Standard);
 					Program.Status = 1;

@@ -72,7 +72,7 @@ namespace FTPs
         /// </summary>
         public void StartWork()
         {
-            bool bSuccess = false;
+            bool bRetry = false;
             bool fResumeSession = false;
             PercentDone = 0;
             try
@@ -171,16 +171,15 @@ namespace FTPs
                     ftp.login();
                     ftp.setBinaryMode(true);
 
-                    bSuccess = false;
-                    // bSuccess is reset before each attempt because it is passed by ref and reused
+                    bRetry = false;
+                    // bRetry is reset before each attempt because it is passed by ref and reused
                     // across iterations.
-                    ftp.uploadSecure(szSourceFilename, fResumeSession, ref bSuccess);
-                    ftp.close(bSuccess);
+                    ftp.uploadSecure(szSourceFilename, fResumeSession, ref bRetry);
+                    ftp.close(bRetry);
 
-                    // The loop stops when bSuccess comes back false and goes on to the wait and
-                    // another attempt when it is true, so bSuccess is read here as "retry needed"
-                    // rather than "upload done".
-                    if (!bSuccess)
+                    // The loop stops when no retry is needed and goes on to the wait and another
+                    // attempt when it is.
+                    if (!bRetry)
                         break;
 
                     // Every attempt after the first asks uploadSecure to resume rather than

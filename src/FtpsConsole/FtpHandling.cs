@@ -260,10 +260,10 @@ namespace Ftps
                     {
                         sftpClient.UploadFile(stream, remoteFile);
                     }
-                    long uploadFile = sftpClient.Get(remoteFile).Length;
-                    long localFileInfo = new FileInfo(localFile).Length;
+                    long remoteFileLength = sftpClient.Get(remoteFile).Length;
+                    long localFileLength = new FileInfo(localFile).Length;
 
-                    if (uploadFile == localFileInfo)
+                    if (remoteFileLength == localFileLength)
                     {
                         Console.WriteLine("Ftps.exe: File Upload - status Success");
                     }
@@ -304,10 +304,10 @@ namespace Ftps
                     {
                         sftpClient.DownloadFile(remoteFile, stream);
                     }
-                    long downloadFile = sftpClient.Get(remoteFile).Length; ;
-                    long localFileInfo = new FileInfo(localFile).Length;
+                    long remoteFileLength = sftpClient.Get(remoteFile).Length; ;
+                    long localFileLength = new FileInfo(localFile).Length;
 
-                    if (downloadFile == localFileInfo)
+                    if (remoteFileLength == localFileLength)
                     {
                         Console.WriteLine("Ftps.exe: File Download - status Success");
                     }

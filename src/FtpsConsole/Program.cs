@@ -35,11 +35,11 @@ namespace Ftps
                 {
                     try
                     {
-                        var success = Enum.Parse(typeof(Parameter.TypeParameter), args[index].Replace("-", String.Empty));
+                        var parsedType = Enum.Parse(typeof(Parameter.TypeParameter), args[index].Replace("-", String.Empty));
 
-                        if (success is Parameter.TypeParameter)
+                        if (parsedType is Parameter.TypeParameter)
                         {
-                            switch ((Parameter.TypeParameter)success)
+                            switch ((Parameter.TypeParameter)parsedType)
                             {
                                 case Parameter.TypeParameter.srv:
                                     CheckAttributes(args[index], Parameter.TypeParameter.srv, index + 1, ref parameter); index++; ValidParameter[0] = true;
