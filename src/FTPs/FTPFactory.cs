@@ -352,8 +352,7 @@ namespace FTPs
 		public void getSslDataStream(Socket Csocket)
 		{
 			Worker.Status = "Establishing a secure data connection";
-			SslStream st1 = new SslStream(new NetworkStream(Csocket), false, new RemoteCertificateValidationCallback(OnCertificateValidation));
-			dataStream = st1;
+			dataStream = new SslStream(new NetworkStream(Csocket), false, new RemoteCertificateValidationCallback(OnCertificateValidation));
 		}
 
 		public void getSslStream()
@@ -500,11 +499,11 @@ namespace FTPs
 
 						if (CancelChecker.IsCancelled())
 						{
-							Program.OurLogger.Log(string.Format("User Cancelled", ""), LogLevels.Standard);
+							Program.OurLogger.Log("User Cancelled", LogLevels.Standard);
 							break;
 						}
 
-						int percent_done = (int)(Math.Round(100.0 * (double)store / (double)total));
+						int percent_done = (int)Math.Round(100.0 * store / total);
 						Worker.PercentDone = percent_done;
 						if (percent_done != last_percent)
 							Worker.NotifyCallerOfStatus();
@@ -679,8 +678,7 @@ namespace FTPs
 		private void WriteMsg(string message) 
 		{
 			System.Text.ASCIIEncoding asen = new ASCIIEncoding();
-			byte[] ba = new byte[1024];
-			ba = asen.GetBytes(message);
+			byte[] ba = asen.GetBytes(message);
 			stream.Write(ba, 0, ba.Length);
 		} 
 	
@@ -694,7 +692,6 @@ namespace FTPs
 			int count;
 			do
 			{
-				one = new byte[2];
 				count = stream.Read(one, 0, 1);
 				if (count != 1)
 					break;
@@ -721,14 +718,14 @@ namespace FTPs
 		public void sendCommand(string command)
 		{
 			Worker.Status = "Sending command: " + command;
-			byte[] cmdBytes = Encoding.ASCII.GetBytes((command + "\r\n").ToCharArray());
+			byte[] cmdBytes = Encoding.ASCII.GetBytes(command + "\r\n");
 			if (command.IndexOf("PASS") == -1)
 			{
 				Program.OurLogger.Log("TX:" + command, LogLevels.Detailed);
 			}
 			else
 			{
-				Program.OurLogger.Log("TX:" + "PASS xxx", LogLevels.Detailed);
+				Program.OurLogger.Log("TX:PASS xxx", LogLevels.Detailed);
 			}
 			if (useStream)
 			{
@@ -809,10 +806,9 @@ namespace FTPs
 			}
 			// the data connection goes to the host of the control connection
 			IPAddress ip = ((IPEndPoint)clientSocket.RemoteEndPoint).Address;
-			string ipAddress = ip.ToString();
 			int port = (parts[4] << 8) + parts[5];
 
-			Program.OurLogger.Log(string.Format("Establishing data connection at IP address {0} on port {1}", ipAddress, port), LogLevels.Detailed);
+			Program.OurLogger.Log(string.Format("Establishing data connection at IP address {0} on port {1}", ip, port), LogLevels.Detailed);
 
 			Socket s = new Socket(ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 			IPEndPoint ep = new IPEndPoint(ip, port);

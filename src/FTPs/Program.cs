@@ -76,8 +76,7 @@ namespace FTPs
 			if (args.Length == 1)
 			{
 				int v;
-				bool result = int.TryParse(args[0], out v);
-				if(result == true && v == Constants.REQD_PGM_ARGUMENT)
+				if (int.TryParse(args[0], out v) && v == Constants.REQD_PGM_ARGUMENT)
 				{
 					bLaunchAppropriate = true;
 				}

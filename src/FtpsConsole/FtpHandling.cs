@@ -54,7 +54,7 @@ namespace Ftps
                         break;
                     case Parameter.TypeParameter.port:
                         if (item.Validate(item.type))
-                        { Int32.TryParse(((string)item.value), out port); }
+                        { Int32.TryParse((string)item.value, out port); }
                         break;
                     case Parameter.TypeParameter.user:
                         username = (string)item.value;
@@ -136,15 +136,15 @@ namespace Ftps
                         requestStream.Write(chunkBuffer, 0, bytesReadChunk);
                         double chunk = ByteSize.FromBytes(fileStream.Position).KiloBytes;
 
-                        if (totalSize < 1000000 && (chunk) % 128 == 0)
+                        if (totalSize < 1000000 && chunk % 128 == 0)
                         { Console.WriteLine("Ftps.exe: Uploaded - " + ByteSize.FromBytes(fileStream.Position).ToString()); }
 
                         chunk = ByteSize.FromBytes(fileStream.Position).MegaBytes;
 
-                        if (totalSize > 1000000 && totalSize < 25000000 && (chunk) % 5 == 0)
+                        if (totalSize > 1000000 && totalSize < 25000000 && chunk % 5 == 0)
                         { Console.WriteLine("Ftps.exe: Uploaded - " + ByteSize.FromBytes(fileStream.Position).ToString()); }
 
-                        if (totalSize > 25000000 && (chunk) % 20 == 0)
+                        if (totalSize > 25000000 && chunk % 20 == 0)
                         { Console.WriteLine("Ftps.exe: Uploaded - " + ByteSize.FromBytes(fileStream.Position).ToString()); }
                     };
                 }
@@ -186,7 +186,7 @@ namespace Ftps
 
                         double chunk = ByteSize.FromBytes(writeStream.Position).MegaBytes;
 
-                        if ((chunk) % 2 == 0)
+                        if (chunk % 2 == 0)
                         { Console.WriteLine("Ftps.exe: Downloaded - " + ByteSize.FromBytes(writeStream.Position).ToString()); }
 
                     }
@@ -275,7 +275,7 @@ namespace Ftps
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("Ftps.exe: Error - " + e.Message.ToString());
+                    Console.WriteLine("Ftps.exe: Error - " + e.Message);
                     Environment.Exit(-1);
                 }
             }
@@ -304,7 +304,7 @@ namespace Ftps
                     {
                         sftpClient.DownloadFile(remoteFile, stream);
                     }
-                    long remoteFileLength = sftpClient.Get(remoteFile).Length; ;
+                    long remoteFileLength = sftpClient.Get(remoteFile).Length;
                     long localFileLength = new FileInfo(localFile).Length;
 
                     if (remoteFileLength == localFileLength)
@@ -319,7 +319,7 @@ namespace Ftps
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("Ftps.exe: Error - " + e.Message.ToString());
+                    Console.WriteLine("Ftps.exe: Error - " + e.Message);
                     Environment.Exit(-1);
                 }
             }
@@ -357,7 +357,7 @@ namespace Ftps
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("Ftps.exe: Error - " + e.Message.ToString());
+                    Console.WriteLine("Ftps.exe: Error - " + e.Message);
                     Environment.Exit(-1);
                 }
             }

@@ -20,7 +20,7 @@ namespace Ftps
                     if (value != null)
                     {
                         int intResult = 0;
-                        if (Int32.TryParse(((string)value), out intResult) && intResult >= 0 && intResult <= 65535)
+                        if (Int32.TryParse((string)value, out intResult) && intResult >= 0 && intResult <= 65535)
                         {
                             return true;
                         }
@@ -45,7 +45,7 @@ namespace Ftps
                 case TypeParameter.localfile:
                     if ((FtpHandling.Actions)actualValue == FtpHandling.Actions.PUT)
                     {
-                        if (File.Exists(((string)value)))
+                        if (File.Exists((string)value))
                         {
                             return true;
                         }
@@ -57,7 +57,7 @@ namespace Ftps
                     }
                     else
                     {
-                        FileInfo tempFile = new FileInfo(((string)value));
+                        FileInfo tempFile = new FileInfo((string)value);
                         if (tempFile.Directory.Exists)
                         {
                             return true;
