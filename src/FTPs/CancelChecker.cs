@@ -18,18 +18,18 @@ namespace FTPs
 
 		public static bool IsCancelled()
 		{
-			if (Program.Status == 3)
+			if (Program.Status == gexitStatus.EXIT_CANCELLED)
 				return (true);
 
 			if (ShouldStop)
 			{
-				Program.Status = 3;
+				Program.Status = gexitStatus.EXIT_CANCELLED;
 				return (true);
 			}
 
 			if (File.Exists(Program.szCancelFile))
 			{
-				Program.Status = 3;
+				Program.Status = gexitStatus.EXIT_CANCELLED;
 				ShouldStop = true;
 				return (true);
 			}

@@ -35,7 +35,7 @@ namespace FTPs
         private void allowalways_click(object sender, EventArgs e)
         {
             DialogResult = DialogResult.OK;
-            RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"Software\Ralletor Software\Safe Data Backup\CurrentVersion\FTPs", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey rk = Registry.CurrentUser.CreateSubKey(Constants.szregistry + "FTPs", RegistryKeyPermissionCheck.ReadWriteSubTree);
 
             rk.SetValue(szFTPHost, szCertHash);
             rk.Close();

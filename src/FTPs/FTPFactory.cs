@@ -547,7 +547,7 @@ namespace FTPs
 						throw new ApplicationException(string.Format("Post-Upload File Size Verification Failed.  Server reported {0} versus local file size of {1}", nServerFileLength, total));
 				
 					Program.OurLogger.Log(string.Format("File Uploaded Successfully: {0} bytes", store), LogLevels.Standard);
-					Program.Status = 1;
+					Program.Status = gexitStatus.EXIT_SUCCESS;
 				}
 				else
 				{

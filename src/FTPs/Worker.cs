@@ -247,7 +247,7 @@ namespace FTPs
             }
         }
 
-        const string gszProduct = "Safe Data Backup";
+        const string gszProduct = Constants.szSafeDataBackupAppName;
         /// <summary>
         /// Must equal the number on line 0 of the command file.
         /// </summary>

@@ -88,7 +88,7 @@ namespace Ftps
 
                 var actualFtp = new FtpHandling(parameters);
 
-                if (actualFtp.connectionType == FtpHandling.ConnectionType.SSL || actualFtp.connectionType == 0)
+                if (actualFtp.connectionType == FtpHandling.ConnectionType.SSL || actualFtp.connectionType == FtpHandling.ConnectionType.noSSL)
                 {
                     actualFtp.Connection();
                     switch (actualFtp.action)
